@@ -1,0 +1,77 @@
+using System;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+//Component to be used when the script linked slider object needs to be synchronized with the input and viceversa
+//Slider write to input string
+//Input write to slider
+public class SetValueFromSlider : MonoBehaviour
+{
+    public TMP_InputField InputField;
+    public Slider Slider;
+    public float MinValue;
+    public float MaxValue;
+    public float CorrectValue;
+    public bool IsFloat;
+
+	/// <summary>
+	/// Set the Input string value from the script linked object slider
+	/// </summary>
+	public void SetText(float value) {
+        if (IsFloat)
+        {
+			//Round to a 2 decimal for float
+			InputField.text = decimal.Round((decimal)value, 2, System.MidpointRounding.AwayFromZero).ToString() ?? "";
+        }
+        else
+        {
+			InputField.text = ((int)value).ToString() ?? "";
+		}
+		// Remembered so an unparsable entry in ChangeSliderPosition can fall back to the last good
+		// value.
+		CorrectValue = value;
+    }
+	/// <summary>
+	/// Get the value from the input field and set on the slider
+	/// </summary>
+    public void ValueChanged(string value)
+	{
+		// Throws on text that is not an integer; the result is limited to 0-255, not to
+		// MinValue/MaxValue.
+		int pointerValue = System.Convert.ToInt32(value);
+		pointerValue = Mathf.Clamp(pointerValue, 0, 255);
+		SetText(pointerValue);
+	}
+
+	/// <summary>
+	/// Update the input string value based on the input parameter
+	/// </summary>
+	public void ChangeSliderPosition(string value)
+	{
+
+		float pointterValue;
+		try
+		{
+			pointterValue = float.Parse(value);
+		}
+		catch (Exception)
+		{
+			// Any parse failure, including empty text, restores the last accepted value instead of
+			// clearing the field.
+			pointterValue = CorrectValue;
+		}
+		if (pointterValue < MinValue)
+		{
+			pointterValue = MinValue;
+		}
+		if (pointterValue > MaxValue)
+		{
+			pointterValue = MaxValue;
+		}
+		SetText(pointterValue);
+		// The text is set first, so the slider ends up at the clamped value even if the typed
+		// value was out of range.
+		Slider.value = pointterValue;
+    }
+}
