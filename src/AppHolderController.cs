@@ -1,5 +1,5 @@
 using System;
-using Nornenor.AltTester.Server;
+using Altom.AltTester.Server;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -42,7 +42,7 @@ public class AppHolderController : MonoBehaviour
         UiEvents.Instance.SubscriptionStatusChanged -= OnSubscriptionStatusChanged;
     }
 
-    internal void Init(ConnectedAppTags appTags, UnityAction clickConnectButton, bool isActive = true, LicenseType licenseType =  LicenseType.SUBSCRIPTION_FREE)
+    internal void Init(ConnectedAppTags appTags, UnityAction clickConnectButton, bool isActive = true, LicenseType licenseType =  LicenseType.COMMUNITY)
     {
         this.appTags = appTags;
         this.isActive = isActive;
@@ -117,9 +117,9 @@ public class AppHolderController : MonoBehaviour
     {
         // Free plans get the disabled colour and the lock overlay; this changes only the look, not
         // whether the button is interactable.
-        ConnectButton.GetComponent<ImageThemeColorController>().ImageColorOption = licenseType == LicenseType.SUBSCRIPTION_FREE ? ImageColorOptions.DISABLED : ImageColorOptions.PRIMARY;
+        ConnectButton.GetComponent<ImageThemeColorController>().ImageColorOption = licenseType == LicenseType.COMMUNITY ? ImageColorOptions.disable : ImageColorOptions.button;
         ConnectButton.GetComponent<ImageThemeColorController>().ThemeChanged();
-        LockedFeature.SetActive(licenseType == LicenseType.SUBSCRIPTION_FREE);
+        LockedFeature.SetActive(licenseType == LicenseType.COMMUNITY);
      
     }
 

@@ -121,7 +121,7 @@ public class BatchModeController : MonoBehaviour
 
             if (removeActivation)
             {
-                var (success, message) = await subscriptionController.DeactivateLicense(printLogError: true, printLogSuccess: true);
+                var (success, message) = await subscriptionController.DeactivateLicense();
                 // Quit is only requested here and the current frame still finishes, so the log
                 // line below is still written.
                 Application.Quit(success ? 0 : 1);
@@ -178,7 +178,7 @@ public class BatchModeController : MonoBehaviour
                     return;
                 }
 
-                var (licenseActivated, activateLicenseMessage) = await subscriptionController.ActivateLicense(license, printLogError: true);
+                var (licenseActivated, activateLicenseMessage) = await subscriptionController.ActivateLicense(license);
                 if (!licenseActivated)
                 {
                     LogsUtils.Log(LogType.Error, activationErrorMessage(activateLicenseMessage), "");
@@ -187,7 +187,7 @@ public class BatchModeController : MonoBehaviour
                 }
                 // Capabilities are read after activation, so this reflects the license that was
                 // just activated.
-                if (SubscriptionController.GetCapabilities().LicenseType == LicenseType.Community)
+                if (SubscriptionController.GetCapabilities().LicenseType == LicenseType.COMMUNITY)
                 {
                     LogsUtils.Log(LogType.Error, "Use a Pro or Enterprise license to run the server in batchmode", "");
                     Application.Quit(1);
@@ -319,13 +319,13 @@ public class BatchModeController : MonoBehaviour
 
         // Only the first flag is used; an inactive result leads to one reactivation try before
         // quitting.
-        var (isLicenseActive, licenseCheckIsError, _, _, _) = await subscriptionController.CheckLicense();
+        var (isLicenseActive, licenseCheckIsError) = await subscriptionController.CheckLicense();
         if (isLicenseActive)
         {
             return;
         }
 
-        var (success, message) = await subscriptionController.ActivateLicense(license, printLogError: true);
+        var (success, message) = await subscriptionController.ActivateLicense(license);
 
         if (!success)
         {
@@ -458,7 +458,7 @@ public class BatchModeController : MonoBehaviour
         Altom.AltTester.Server.GameEngine gameEngine = capabilities.GameEngine;
         int noOfAppConnections = capabilities.NoOfAppConnection;
         int noOfDriverConnections = capabilities.NoOfDriverConnection;
-        string capabilityTags = capabilities.CapabilityTags;
+        string[] capabilityTags = capabilities.CapabilityTags;
         int noOfMCPDriverConnections = capabilities.NoOfMCPDriverConnection;
         int noOfCLIDriverConnections = capabilities.NoOfCLIDriverConnection;
 

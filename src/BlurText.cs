@@ -19,7 +19,7 @@ public class BlurText : MonoBehaviour
         }
 
         UiEvents.Instance.SubscriptionStatusChanged += onSubscriptionStatusChanged;
-        Nornenor.AltTester.Server.LicenseType licenseType = SubscriptionController.GetCapabilities().LicenseType;
+        Altom.AltTester.Server.LicenseType licenseType = SubscriptionController.GetCapabilities().LicenseType;
         onSubscriptionStatusChanged(licenseType);
     }
 
@@ -28,12 +28,12 @@ public class BlurText : MonoBehaviour
         UiEvents.Instance.SubscriptionStatusChanged -= onSubscriptionStatusChanged;
     }
 
-    void onSubscriptionStatusChanged(Nornenor.AltTester.Server.LicenseType licenseType)
+    void onSubscriptionStatusChanged(Altom.AltTester.Server.LicenseType licenseType)
     {
         var components = gameObject.GetComponentsInChildren<TMP_InputField>();
         foreach (var component in components)
         {
-            component.fontAsset = licenseType == Nornenor.AltTester.Server.LicenseType.Trial ? blurFontAsset : defaultFontAsset;
+            component.fontAsset = licenseType == Altom.AltTester.Server.LicenseType.COMMUNITY ? blurFontAsset : defaultFontAsset;
         }
     }
 }

@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 /// </summary>
 public class CLIConfiguration
 {
-    private static readonly string CONFIG_URL = "https://downloads.example/cli/cli-config.json";
+    private static readonly string CONFIG_URL = AltTesterDesktop.Networking.NetworkController.DOWNLOADS_URL + "/cli/cli-config.json";
     private const string VERSION_KEY = "CLI_VERSION";
     private const string WINDOWS_URL_KEY = "WINDOWS_X64_URL";
     private const string MACOS_X64_URL_KEY = "MACOS_X64_URL";

@@ -577,8 +577,8 @@ public class ConnectionController : MonoBehaviour
     {
         PlayerPrefs.SetString("isLocalActive", IsLocalActive.ToString(CultureInfo.InvariantCulture));
 
-        localTabThemeController.ImageColorOption = IsLocalActive ? ImageColorOptions.AccentFont : ImageColorOptions.Basic;
-        remoteTabThemeController.ImageColorOption = IsLocalActive ? ImageColorOptions.Basic : ImageColorOptions.AccentFont;
+        localTabThemeController.ImageColorOption = IsLocalActive ? ImageColorOptions.accent : ImageColorOptions.background;
+        remoteTabThemeController.ImageColorOption = IsLocalActive ? ImageColorOptions.background : ImageColorOptions.accent;
 
         localTabThemeController.ThemeChanged();
         remoteTabThemeController.ThemeChanged();

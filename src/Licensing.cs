@@ -1,4 +1,4 @@
-using Nornenor.AltTester.Server;
+using Altom.AltTester.Server;
 using AltTesterDesktop.Networking;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -14,7 +14,7 @@ using UnityEngine;
 public class LicenseCapabilities
 {
     public LicenseType LicenseType;
-    public GameEngine GameEngine = GameEngine.None;
+    public GameEngine GameEngine = GameEngine.UNKNOWN;
     public int NoOfAppConnection = 1;
     public int NoOfDriverConnection = 1;
     public int ProductID = 1;
@@ -106,13 +106,13 @@ public class SubscriptionController
         string sdks;
         switch (engine)
         {
-            case GameEngine.Unity:
+            case GameEngine.UNITY:
                 sdks = sdkVersions.SupportedUnitySdk;
                 break;
-            case GameEngine.Unreal:
+            case GameEngine.UNREAL:
                 sdks = sdkVersions.SupportedUnrealSdk;
                 break;
-            case GameEngine.All:
+            case GameEngine.ALL:
                 sdks = sdkVersions.SupportedUnitySdk + ", " + sdkVersions.SupportedUnrealSdk;
                 break;
             default:
@@ -129,7 +129,7 @@ public class SubscriptionController
         TRACKER = Tracker.Instance;
     }
 
-    public static LicenseCapabilities CurrentCapabilities;
+    public static LicenseCapabilities CurrentCapabilities = new LicenseCapabilities();
     public static LicenseCapabilities CapabilitiesBeforeNoInternetWasThrown;
     private static string supportedSdkVersion;
 
@@ -319,7 +319,7 @@ public class SubscriptionController
         bool connectionOk = await NetworkController.CheckForInternetConnection(false);
         if (!connectionOk)
         {
-            if (CurrentCapabilities.LicenseType != LicenseType.Trial)
+            if (CurrentCapabilities.LicenseType != LicenseType.COMMUNITY)
             {
                 CapabilitiesBeforeNoInternetWasThrown = new LicenseCapabilities(CurrentCapabilities);
             }
@@ -540,18 +540,18 @@ public class SubscriptionController
             var tmpLicenseType = data["licenseType"].ToString();
             licenseCapabilities.LicenseType = tmpLicenseType switch
             {
-                "ENTERPRISE" => LicenseType.Enterprise,
-                "PREMIUM" => LicenseType.Premium,
-                _ => LicenseType.Trial,
+                "ENTERPRISE" => LicenseType.ENTERPRISE,
+                "PREMIUM" => LicenseType.PRO,
+                _ => LicenseType.COMMUNITY,
             };
 
             var tmpGameEngine = data["gameEngine"].ToString();
             licenseCapabilities.GameEngine = tmpGameEngine switch
             {
-                "UNITY" => GameEngine.Unity,
-                "UNREAL" => GameEngine.Unreal,
-                "ALL" => GameEngine.All,
-                _ => GameEngine.None,
+                "UNITY" => GameEngine.UNITY,
+                "UNREAL" => GameEngine.UNREAL,
+                "ALL" => GameEngine.ALL,
+                _ => GameEngine.UNKNOWN,
             };
 
             return (true, string.Empty);

@@ -1,4 +1,4 @@
-using Nornenor.AltTester.Server;
+using Altom.AltTester.Server;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -141,7 +141,7 @@ public class MainHeaderController : MonoBehaviour
     /// </summary>
     public void OnSubscriptionStatusChanged(LicenseType licenseType)
     {
-        SettingLockedFeature.SetActive(licenseType is LicenseType.UNREGISTERED);
+        SettingLockedFeature.SetActive(licenseType is LicenseType.COMMUNITY);
     }
 
     /// <summary>
@@ -189,8 +189,8 @@ public class MainHeaderController : MonoBehaviour
     /// </summary>
     private void onSelectButton(Button selectedButton)
     {
-        ImageThemeColorInspectButton.ImageColorOption = selectedButton == InspectButton ? ImageColorOptions.Button : ImageColorOptions.WindowHeader;
-        ImageThemeColorRecordButton.ImageColorOption = selectedButton == RecordButton ? ImageColorOptions.Button : ImageColorOptions.WindowHeader;
+        ImageThemeColorInspectButton.ImageColorOption = selectedButton == InspectButton ? ImageColorOptions.button : ImageColorOptions.accent;
+        ImageThemeColorRecordButton.ImageColorOption = selectedButton == RecordButton ? ImageColorOptions.button : ImageColorOptions.accent;
         ImageThemeColorInspectButton.ThemeChanged();
         ImageThemeColorRecordButton.ThemeChanged();
     }

@@ -120,9 +120,9 @@ public class ObjectInformationView : MonoBehaviour
     /// </summary>
     private void onSubscriptionStatusChanged(LicenseType licenseType)
     {
-        LockedPanel?.SetActive(licenseType == LicenseType.Free);
-        Path.interactable = licenseType != LicenseType.Free;
-        LockedTextPanel?.SetActive(licenseType == LicenseType.Free);
+        LockedPanel?.SetActive(licenseType == LicenseType.COMMUNITY);
+        Path.interactable = licenseType != LicenseType.COMMUNITY;
+        LockedTextPanel?.SetActive(licenseType == LicenseType.COMMUNITY);
     }
     private void onSelect(string selectedInputField)
     {

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using AltTester.AltTesterSDK.Driver;
-using Nornenor.AltTester.Server;
+using Altom.AltTester.Server;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
@@ -152,6 +152,7 @@ public class SettingsView : MonoBehaviour
 				pathInputFieldThemeController.ThemeChanged();
 				pathTextField.text = text; // makes sure text is included in input field
 				SettingsData.TestsPath = text;
+				UiEvents.Instance.OnAltTesterFilesPathChanged();
 				moveTextToEndInInputField(pathTextField);
             }
         });
@@ -463,7 +464,7 @@ public class SettingsView : MonoBehaviour
     /// the *Pro fields keep the paid choices. Other licenses restore from the *Pro fields.
     /// </summary>
     public void SetValuesDependingOnLicense(LicenseType licenseType) {
-        bool isFree = licenseType == LicenseType.Free;
+        bool isFree = licenseType == LicenseType.COMMUNITY;
         OnThemeChanged(isFree ? ((int)UITheme.Dark) : ((int)SettingsData.UITheme), isFree);
         // Index 2 selects 60 from MAX_FRAMERATE_OPTIONS. If the stored Pro rate is not in the
         // list, IndexOf returns -1, and indexing with it in OnMaxFrameRateChanged throws.

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Nornenor.AltTester.Server;
+using Altom.AltTester.Server;
 using AltWebSocketSharp;
 using TMPro;
 using UnityEngine;
@@ -254,12 +254,12 @@ public class SubscriptionPanelController : MonoBehaviour
     /// </summary>
     private async void checkLicenseIfIsStillActive()
     {
-        var (response, responseMessage) = await this.subscriptionController.CheckLicense(productId:"");
+        var (response, responseMessage) = await this.subscriptionController.CheckLicense();
         LogsUtils.Log(LogType.Log, string.Format("License check: {0}: {1}", response, responseMessage));
         if (!response)
         {
             var licenseKey = this.subscriptionController.GetLicenseKey();
-            (response, responseMessage) = await this.subscriptionController.ActivateLicense(licenseKey, productId:"");
+            (response, responseMessage) = await this.subscriptionController.ActivateLicense(licenseKey, productID:"");
             if (!response)
             {
                 this.setPanelAfterCheckLicenseResults((response, responseMessage));
@@ -351,7 +351,7 @@ public class SubscriptionPanelController : MonoBehaviour
             {
                 if (licenseKey.Equals(PlayerPrefs.GetString("TrialKey", "")))
                 {
-                    var (res, resMess) = await this.subscriptionController.CheckLicense(productId:"");
+                    var (res, resMess) = await this.subscriptionController.CheckLicense();
                     if (res)
                     {
                         this.setPanelAfterCheckLicenseResults((res, resMess));
@@ -363,7 +363,7 @@ public class SubscriptionPanelController : MonoBehaviour
                     }
                 }
             }
-            var (activateLicenseResult, activateLicenseError) = await this.subscriptionController.ActivateLicense(licenseKey, productId:"");
+            var (activateLicenseResult, activateLicenseError) = await this.subscriptionController.ActivateLicense(licenseKey, productID:"");
             if (activateLicenseResult)
             {
                 var licenseType = SubscriptionController.GetCapabilities().LicenseType;

@@ -38,7 +38,7 @@ public class TermsAndConditionsController : MonoBehaviour
     }
     public static CanvasPanelController TermsAndConditionsPanel;
     public static TMP_Text TermsAndConditionsText;
-    public const string LINK = "https://vendor.example/terms-and-conditions/";
+    public static readonly string LINK = AltTesterDesktop.Networking.NetworkController.ALTTESTERDOTCOM + "/terms-and-conditions/";
 
     private const string TERMS_AND_CONDITIONS_KEY = "TermsAndConditionsAccepted";
 

@@ -1,4 +1,4 @@
-using Nornenor.AltTester.Server;
+using Altom.AltTester.Server;
 using AltTester.AltTesterSDK.Driver;
 using Newtonsoft.Json.Linq;
 using System;
