@@ -48,18 +48,27 @@ public class StandIns : IDisposable
 
     public static Process StartMono(string exe, string arguments)
     {
-        var info = new ProcessStartInfo("mono", "\"" + Path.Combine(Bin, exe) + "\" " + arguments)
-        {
-            UseShellExecute = false,
-            RedirectStandardOutput = true,
-            RedirectStandardError = true
-        };
-        var process = Process.Start(info);
+        var process = Process.Start(Info(exe, arguments));
         process.OutputDataReceived += (sender, e) => { };
         process.ErrorDataReceived += (sender, e) => { };
         process.BeginOutputReadLine();
         process.BeginErrorReadLine();
         return process;
+    }
+
+    /// <summary>
+    /// The start runs under its player's name (example/ ships Mono's runtime under that name), as
+    /// the engine's player does; the other programs run under mono.
+    /// </summary>
+    private static ProcessStartInfo Info(string exe, string arguments)
+    {
+        string runtime = exe == "AltTesterDesktop.x86_64.exe" ? Path.Combine(Bin, "AltTesterDesktop.x86_64") : "mono";
+        return new ProcessStartInfo(runtime, "\"" + Path.Combine(Bin, exe) + "\" " + arguments)
+        {
+            UseShellExecute = false,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true
+        };
     }
 
     public static void Stop(Process process)
@@ -95,13 +104,7 @@ public class StandIns : IDisposable
     /// </summary>
     public static (int code, string output) RunDesktop(string arguments, int timeoutMs = 60000)
     {
-        var info = new ProcessStartInfo("mono", "\"" + Path.Combine(Bin, "AltTesterDesktop.x86_64.exe") + "\" " + arguments)
-        {
-            UseShellExecute = false,
-            RedirectStandardOutput = true,
-            RedirectStandardError = true
-        };
-        using (var process = Process.Start(info))
+        using (var process = Process.Start(Info("AltTesterDesktop.x86_64.exe", arguments)))
         {
             var output = process.StandardOutput.ReadToEndAsync();
             var error = process.StandardError.ReadToEndAsync();

@@ -21,7 +21,7 @@ namespace AltTester.AltTesterSDK.Driver
         public float worldX, worldY, worldZ;
     }
 
-    public class AltComponent
+    public struct AltComponent
     {
         public string componentName;
         public string assemblyName;

@@ -70,9 +70,11 @@ namespace UnityEngine
         // Runs frames until the frame in which Application.Quit was called has ended; then calls
         // OnApplicationQuit on every live component, destroys every object (OnDisable, OnDestroy)
         // as the engine does when it shuts down, and returns the exit code.
+        // A host run caps an unset targetFrameRate at the platform default of 60, so an idle player
+        // does not spin; tests' frames run uncapped.
         public static int Run()
         {
-            do Frame(); while (!quitRequested);
+            do Frame(60); while (!quitRequested);
             foreach (var mb in Snapshot(behaviours))
                 if (!mb.destroyed && mb.awoken) CallMessage(mb, "OnApplicationQuit");
             DestroyAll();
@@ -81,7 +83,7 @@ namespace UnityEngine
 
         public static void RunFrames(int n)
         {
-            for (int i = 0; i < n; i++) Frame();
+            for (int i = 0; i < n; i++) Frame(0);
         }
 
         // Runs frames until the condition holds (checked before each frame); false after timeoutSeconds.
@@ -92,7 +94,7 @@ namespace UnityEngine
             {
                 if (condition()) return true;
                 if (watch.Elapsed.TotalSeconds >= timeoutSeconds) return false;
-                Frame();
+                Frame(0);
             }
         }
 
@@ -121,7 +123,7 @@ namespace UnityEngine
 
         internal static void RequestQuit(int code) { exitCode = code; quitRequested = true; }
 
-        static void Frame()
+        static void Frame(int platformRate)
         {
             var frameStart = clock.Elapsed.TotalSeconds;
             var previous = SynchronizationContext.Current;
@@ -149,9 +151,10 @@ namespace UnityEngine
             {
                 SynchronizationContext.SetSynchronizationContext(previous);
             }
-            if (Application.targetFrameRate > 0)
+            var rate = Application.targetFrameRate > 0 ? Application.targetFrameRate : platformRate;
+            if (rate > 0)
             {
-                var rest = 1.0 / Application.targetFrameRate - (clock.Elapsed.TotalSeconds - frameStart);
+                var rest = 1.0 / rate - (clock.Elapsed.TotalSeconds - frameStart);
                 if (rest > 0) Thread.Sleep(TimeSpan.FromSeconds(rest));
             }
         }
