@@ -29,6 +29,15 @@ public class AltTesterDesktopController : MonoBehaviour
         SettingsData = SettingsData ?? new SettingsData();
         AltDriverController = new AltDriverController();
         AltDriverController.ConnectionLost += reason => responseQueue.ScheduleResponse(() => OnDisconnect(reason));
+        UiEvents.Instance.MaxFramerateChanged += applyMaxFrameRate;
+    }
+
+    /// <summary>
+    /// The settings' maximum frame rate caps the program's own frame rate (-1: no cap).
+    /// </summary>
+    private void applyMaxFrameRate()
+    {
+        Application.targetFrameRate = SettingsData.MaxFrameRate;
     }
 
     /// <summary>
@@ -51,6 +60,7 @@ public class AltTesterDesktopController : MonoBehaviour
 
     protected void OnDestroy()
     {
+        UiEvents.Instance.MaxFramerateChanged -= applyMaxFrameRate;
         if (IsConnected)
         {
             OnDisconnect(ConnectionLostReason.AltTesterDesktopDestroyed);

@@ -601,8 +601,9 @@ public class BatchModeController : MonoBehaviour
                 int howManyTimes = 0;
                 foreach (Process process in allProcesses)
                 {
-                    if (process.ProcessName.Contains(linuxAltTesterDesktopProcessName) ||
-                        process.ProcessName.Contains(linuxAltTesterDesktopWithParentheseProcessName))
+                    string name; try { name = process.ProcessName; } catch (InvalidOperationException) { continue; } // exited meanwhile
+                    if (name.Contains(linuxAltTesterDesktopProcessName) ||
+                        name.Contains(linuxAltTesterDesktopWithParentheseProcessName))
                     {
                         howManyTimes++;
                         if (howManyTimes > 1)

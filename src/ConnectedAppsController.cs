@@ -30,6 +30,8 @@ public class ConnectedAppsController : MonoBehaviour
     public List<AppHolderController> AppItems { get => appItems; set => appItems = value; }
 
     private GetConnectedAppDriver getConnectedAppDriver;
+    // Set while CloseGetConnectedAppDriver's thread closes the link, so the link is not reused meanwhile.
+    private volatile bool closing;
 
     public TMP_Text Loading;
 
@@ -183,7 +185,7 @@ public class ConnectedAppsController : MonoBehaviour
     public void GetAppConnectedToTheServer(string host, int port, bool changedTextToLoading = true)
     {
         // A live driver is reused: it only asks for the list again, and no new thread is started.
-        if (getConnectedAppDriver != null && getConnectedAppDriver.IsAlive)
+        if (getConnectedAppDriver != null && getConnectedAppDriver.IsAlive && !closing)
         {
             getConnectedAppDriver.Send();
             return;
@@ -222,6 +224,7 @@ public class ConnectedAppsController : MonoBehaviour
                 // uses the last address that worked.
                 CurrentHost = host;
                 CurrentPort = port;
+                closing = false;
 
                 getConnectedAppDriver.Send();
             }
@@ -268,6 +271,7 @@ public class ConnectedAppsController : MonoBehaviour
         if (getConnectedAppDriver != null && getConnectedAppDriver.IsAlive)
         {
             Debug.Log("Closing previous Driver Connected");
+            closing = true;
             // Close runs on its own thread so the caller does not wait on the socket handshake.
             ThreadStart getReconnected = new ThreadStart(() =>
             {

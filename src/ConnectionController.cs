@@ -167,7 +167,6 @@ public class ConnectionController : MonoBehaviour
         altDesktopMessageTextRemoteTab = altDesktopMessageText;
         DesktopMessageText.text = altDesktopMessageText;
         UiEvents.Instance.SubscriptionStatusChanged += setLicenseStatus;
-        // ServerCertificateChanged is not unsubscribed in OnDestroy, unlike the other events.
         UiEvents.Instance.ServerCertificateChanged += restartAltServer;
         UiEvents.Instance.TermsAndConditionsAccepted += termsAndConditionChangedStatus;
         UiEvents.Instance.LicenseAdded += licenseAddedEvent;
@@ -188,6 +187,7 @@ public class ConnectionController : MonoBehaviour
         UiEvents.Instance.SubscriptionStatusChanged -= setLicenseStatus;
         UiEvents.Instance.TermsAndConditionsAccepted -= termsAndConditionChangedStatus;
         UiEvents.Instance.LicenseAdded -= licenseAddedEvent;
+        UiEvents.Instance.ServerCertificateChanged -= restartAltServer;
 
         if (Server != null)
         {

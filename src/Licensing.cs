@@ -69,8 +69,8 @@ public class SubscriptionController
     public const string ERROR_TOO_MANY_REQUESTS = "We're experiencing high traffic at the moment. Please wait a moment and try your request again later.";
     public const string ERROR_ACTIVATE_INACTIVE_KEY = "This license key cannot be activated. Check your account for more information regarding your subscription and remaining activations";
     public const string ERROR_NO_INTERNET_CONNECTION = "No internet connection.";
-    public const string ERROR_NO_MORE_AVAILABLE_SEATS = "This license key cannot be activated. Your subscription does not have any available seats. <u><b><link=\"https://shop.example/cart/\">You can buy more from here</link></b></u>";
-    public const string ERROR_NO_MORE_AVAILABLE_SEATS_BATCHMODE = "This license key cannot be activated. Your subscription does not have any available seats. You can buy more from here: https://shop.example/cart/";
+    public const string ERROR_NO_MORE_AVAILABLE_SEATS = "This license key cannot be activated. Your subscription does not have any available seats. <u><b><link=\"https://vendor.example/cart/\">You can buy more from here</link></b></u>";
+    public const string ERROR_NO_MORE_AVAILABLE_SEATS_BATCHMODE = "This license key cannot be activated. Your subscription does not have any available seats. You can buy more from here: https://vendor.example/cart/";
     public const string LICENSEKEYPREF = "TrialKey";
     public const string PRODUCTIDPREF = "ProductId";
 
@@ -377,7 +377,7 @@ public class SubscriptionController
             case 429:  //TooMnyRequests
                 return (false, ERROR_TOO_MANY_REQUESTS);
             default:
-                if ((int)response.StatusCode > 500)
+                if ((int)response.StatusCode >= 500)
                 {
                     return (false, ERROR_SERVER_PROBLEM);
                 }

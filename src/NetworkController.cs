@@ -45,7 +45,7 @@ namespace AltTesterDesktop.Networking
         public static async Task<bool> CheckForInternetConnection(bool printLogError)
         {
             var response = await send(() => new HttpRequestMessage(HttpMethod.Get, ALTTESTERDOTCOM + "/"), CONNECTION_CHECK_TIMEOUT_MS).ConfigureAwait(false);
-            if (response.IsSuccessStatusCode)
+            if (response.IsSuccessStatusCode && response.RequestMessage != null)
             {
                 return true;
             }

@@ -65,6 +65,7 @@ public class NewVersionUpdateController : MonoBehaviour
             {
                 regex = new Regex(@"https://vendor.example/app/uploads/AltTester/desktop/AltTesterDesktop[\w\.]*.dmg");
             }
+            if (regex == null) return; // no download for this operating system
             var match = regex.Match(text);
             if (match.Success)
             {

@@ -22,7 +22,7 @@ public class ObjectTextFieldController: MonoBehaviour, IPointerClickHandler
         UiEvents.Instance.GameEngineReceived += onGameEngineReceived;
     }
 
-    public void ODestroy()
+    public void OnDestroy()
     {
         UiEvents.Instance.GameEngineReceived -= onGameEngineReceived;
     }

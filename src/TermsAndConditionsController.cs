@@ -201,6 +201,7 @@ public class TermsAndConditionsController : MonoBehaviour
         {
             TermsAndConditionsText.text = termsAndConditions;
         }
+        Directory.CreateDirectory(Path.GetDirectoryName(filePath));
         File.WriteAllText(filePath, termsAndConditions);
     }
     /// <summary>

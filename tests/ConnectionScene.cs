@@ -8,6 +8,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using Altom.AltTester.Server;
@@ -124,8 +125,8 @@ public class ConnectionScene
 public abstract class ConnectionTestBase : IDisposable
 {
     private readonly List<Process> processes = new List<Process>();
-    private static readonly object trackerLock = Private(typeof(Tracker), "queueLock");
-    private static readonly List<KeyValuePair<TrackerCategory, Details>> tracked = (List<KeyValuePair<TrackerCategory, Details>>)Private(typeof(Tracker), "queue");
+    private static readonly object trackerLock = OfTracker("queueLock");
+    private static readonly List<KeyValuePair<TrackerCategory, Details>> tracked = (List<KeyValuePair<TrackerCategory, Details>>)OfTracker("queue");
     private static string certificate;
 
     protected ConnectionTestBase()
@@ -145,15 +146,26 @@ public abstract class ConnectionTestBase : IDisposable
 
     protected static void Until(Func<bool> condition, float seconds = 15) => Assert.True(EngineLoop.RunUntil(condition, seconds));
 
+    protected static bool Listening(int port)
+    {
+        try
+        {
+            using (new TcpClient("127.0.0.1", port)) return true;
+        }
+        catch (SocketException)
+        {
+            return false;
+        }
+    }
+
     /// <summary>Whether one tracked event holds all these details.</summary>
     protected static bool Tracked(params string[] details)
     {
         lock (trackerLock) return tracked.Any(e => details.All(e.Value.Values.Contains));
     }
 
-    /// <summary>A private field of the program's object (of Tracker.Instance when none is given).</summary>
-    protected static object Private(Type type, string name, object of = null) =>
-        type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(of ?? Tracker.Instance);
+    // The tracker keeps its events to itself until it sends them (never here: sending is off).
+    private static object OfTracker(string field) => typeof(Tracker).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Tracker.Instance);
 
     /// <summary>A self-signed certificate file with its private key, password "secret".</summary>
     protected static string Certificate()
@@ -161,6 +173,7 @@ public abstract class ConnectionTestBase : IDisposable
         if (certificate != null) return certificate;
         var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         Directory.CreateDirectory(folder);
+        AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(folder, true);
         Run($"req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=localhost -keyout {folder}/key.pem -out {folder}/cert.pem");
         Run($"pkcs12 -export -legacy -passout pass:secret -inkey {folder}/key.pem -in {folder}/cert.pem -out {folder}/cert.pfx");
         return certificate = folder + "/cert.pfx";
@@ -175,10 +188,21 @@ public abstract class ConnectionTestBase : IDisposable
         }
     }
 
-    public virtual void Dispose()
+    public void Dispose()
     {
-        processes.ForEach(StandIns.Stop);
+        foreach (var process in processes)
+        {
+            try
+            {
+                StandIns.Stop(process);
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+                // It ended by itself between StandIns.Stop's check and its Kill.
+            }
+        }
         EngineLoop.Reset();
+        ConnectionController.Server = null;
         SubscriptionController.CurrentCapabilities = new LicenseCapabilities();
         TermsAndConditionsController.TermsAndConditionsAccepted = false;
         AppHolderController.Instance = null;
@@ -195,7 +219,7 @@ public class OtherServer : IDisposable
     public readonly int Port = StandIns.FreePort();
     public string List;
     public string Refusal;
-    public int ListConnections;
+    public int ListConnections, DriverConnections;
     private readonly WebSocketServer server;
 
     public OtherServer()
@@ -222,8 +246,8 @@ public class OtherServer : IDisposable
 
         protected override void OnOpen()
         {
-            if (!Driver) Interlocked.Increment(ref Owner.ListConnections);
-            else if (Owner.Refusal != null) Context.WebSocket.Close(4001, Owner.Refusal);
+            Interlocked.Increment(ref Driver ? ref Owner.DriverConnections : ref Owner.ListConnections);
+            if (Driver && Owner.Refusal != null) Context.WebSocket.Close(4001, Owner.Refusal);
         }
 
         protected override void OnMessage(MessageEventArgs e) => Send(Owner.List ?? e.Data);

@@ -26,6 +26,8 @@ public class StandIns : IDisposable
 
     public StandIns()
     {
+        // Many tests leave socket threads waiting; enough pool threads keep later tests' sockets timely.
+        ThreadPool.SetMinThreads(64, 64);
         web = StartMono("WebStandIn.exe", WebPort.ToString());
         WaitForPort(WebPort);
         Environment.SetEnvironmentVariable("VENDOR_URL", "http://127.0.0.1:" + WebPort);
