@@ -60,7 +60,6 @@ public class HierarchyController : MonoBehaviour, IScrollableElements
             var element = new HierarchyElement
             {
                 Id = altObject.id,
-                ParentId = isScene ? 0 : altObject.transformParentId,
                 Name = altObject.name,
                 Enabled = altObject.enabled,
                 IsScene = isScene,

@@ -15,7 +15,6 @@ public class HierarchyData
 public class HierarchyElement
 {
     public int Id;
-    public int ParentId;
     public string Name;
     public bool Enabled = true;
     public bool Selected;
