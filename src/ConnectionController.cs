@@ -1155,7 +1155,7 @@ public class ConnectionController : MonoBehaviour
                 Debug.Log("AltTester® Server starting aborted.");
                 commonExceptionSettings("AltTester® Server starting aborted.");
             }
-            catch (FormatException ex)
+            catch (Exception ex) when (ex is FormatException || ex is System.FormatException)
             {
                 commonExceptionSettings("AltTester® Server couldn't be started. " + ex.Message);
             }

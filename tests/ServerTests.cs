@@ -53,7 +53,7 @@ public class ServerTests : ConnectionTestBase
     }
 
     [Fact]
-    public void LocalServerRunsStopsMovesBecomesSecureAndReportsATakenPort()
+    public void LocalServerRunsStopsMovesBecomesSecureAndReportsATakenOrEmptyPort()
     {
         int port = StandIns.FreePort(), other = StandIns.FreePort();
         var scene = ConnectionScene.Build(localPort: port);
@@ -104,6 +104,11 @@ public class ServerTests : ConnectionTestBase
         {
             taken.Stop();
         }
+
+        scene.Port.text = "";
+        scene.Port.onEndEdit.Invoke(scene.Port.text);
+        Until(() => scene.Error.text == "AltTester® Server couldn't be started. Input string was not in a correct format.");
+        Assert.Equal("not running", scene.Status.text);
     }
 
     [Theory]
