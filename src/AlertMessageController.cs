@@ -37,8 +37,8 @@ public class AlertMessageController : MonoBehaviour
 
         this.updateAlertMessagePosition();
 
-        // Each call starts its own hide timer; an earlier timer can hide a newer alert before its
-        // own time is up.
+        // An earlier alert's hide timer is stopped, so each alert gets its own display time.
+        StopAllCoroutines();
         StartCoroutine(hideAlertAfterDelay(displayTime));
     }
 

@@ -322,6 +322,11 @@ public class BatchModeController : MonoBehaviour
         var (isLicenseActive, licenseCheckIsError) = await subscriptionController.CheckLicense();
         if (isLicenseActive)
         {
+            // A server stopped by an earlier network loss is started again.
+            if (Server == null)
+            {
+                startAltServerInBatchMode(int.Parse(localPort));
+            }
             return;
         }
 
@@ -596,8 +601,8 @@ public class BatchModeController : MonoBehaviour
                 string unityProcessName = parts[parts.Length - 1];
                 var targetLength = linuxAltTesterDesktopProcessName.Length - 0;
                 // The name is cut to the length of the short name before comparing, so longer
-                // variants can still match the first one.
-                currentProcessName = unityProcessName.Substring(0, targetLength);
+                // variants can still match the first one; a name starting with the parenthesized one matches too.
+                currentProcessName = unityProcessName.Substring(0, Math.Min(targetLength, unityProcessName.Length));
                 int howManyTimes = 0;
                 foreach (Process process in allProcesses)
                 {
@@ -613,7 +618,7 @@ public class BatchModeController : MonoBehaviour
                     }
                 }
                 return !currentProcessName.Equals(linuxAltTesterDesktopProcessName) &&
-                       !currentProcessName.Equals(linuxAltTesterDesktopWithParentheseProcessName);
+                       !unityProcessName.StartsWith(linuxAltTesterDesktopWithParentheseProcessName);
             default:
                 return false;
         }

@@ -141,7 +141,7 @@ public class ConnectedAppsController : MonoBehaviour
                 Loading.text = NO_APPS_FOUND;
             }
         }
-        catch (JsonSerializationException)
+        catch (JsonException)
         {
             // Already running inside a queued callback, so this text change lands on a later cycle
             // rather than immediately.

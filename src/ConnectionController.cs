@@ -91,6 +91,7 @@ public class ConnectionController : MonoBehaviour
 
     private bool connectionStatusChanged;
     private bool altServerStatusChanged;
+    private static bool staticServerHandlersAdded;
     private bool secureModeStatusChanged;
     private Status connectionStatusValue;
     /// <summary>
@@ -284,9 +285,9 @@ public class ConnectionController : MonoBehaviour
             string uniqueKey = string.Format("link{0}", linkCounter);
             string originalLink = m.Groups[1].Value;
             LinkDictionary[uniqueKey] = originalLink;
-            // Replace changes every occurrence of the URL text, not only the one inside the tag,
-            // so the same URL in the visible text is replaced too.
-            newText = newText.Replace(m.Groups[1].Value, uniqueKey);
+            // The whole tag is replaced, so the same URL in the visible text or a longer URL that
+            // starts with it is left as it is.
+            newText = newText.Replace(m.Value, "<link=" + uniqueKey + ">");
             linkCounter++;
         }
         // This compares with the banner's current on-screen text. A message queued but not yet
@@ -611,7 +612,7 @@ public class ConnectionController : MonoBehaviour
 
     /// <summary>
     /// The port argument is compared but the value is parsed from portInputField.text. On a parse
-    /// or range error, currentAltServerPort keeps its old value and only errorMessage is set.
+    /// or range error, currentAltServerPort keeps its old value and the error is shown.
     /// </summary>
     private void validatePort(string port)
     {
@@ -633,7 +634,7 @@ public class ConnectionController : MonoBehaviour
         }
         catch (Exception ex)
         {
-            errorMessage = ex.Message;
+            showMessage(ex.Message);
         }
     }
 
@@ -915,6 +916,7 @@ public class ConnectionController : MonoBehaviour
         else
         {
             stopAltServerThread();
+            altServerStatusChanged = true;
         }
     }
     /// <summary>
@@ -1108,31 +1110,34 @@ public class ConnectionController : MonoBehaviour
                         }
                     };
 
-                    // These are static AltServer events. Each start adds another handler that is
-                    // never removed, so after restarts each engine version, SDK type and MCP/CLI
-                    // limit event is tracked once per start.
-                    AltServer.EngineVersionConnectedHandler += (engineVersion) =>
+                    // These are static AltServer events, so their handlers are added on the first
+                    // start only; restarts would track each event once more per start.
+                    if (!staticServerHandlersAdded)
                     {
-                        engineVersion = engineVersion.Replace("\"", "");
-                        tracker.AddTracker(TrackerCategory.ENGINE_VERSIONS, new Details("status=" + engineVersion));
-                    };
+                        staticServerHandlersAdded = true;
+                        AltServer.EngineVersionConnectedHandler += (engineVersion) =>
+                        {
+                            engineVersion = engineVersion.Replace("\"", "");
+                            tracker.AddTracker(TrackerCategory.ENGINE_VERSIONS, new Details("status=" + engineVersion));
+                        };
 
-                    AltServer.TypeOfSDKConnectedHandler += (engineType) =>
-                    {
-                        tracker.AddTracker(TrackerCategory.SDK_TYPES, new Details("status=" + engineType));
-                    };
+                        AltServer.TypeOfSDKConnectedHandler += (engineType) =>
+                        {
+                            tracker.AddTracker(TrackerCategory.SDK_TYPES, new Details("status=" + engineType));
+                        };
 
-                    AltServer.MCPDriverConnectionLimitExceededHandler += delegate
-                    {
-                        this.tracker.AddTracker(TrackerCategory.NUMBER_OF_CONNECTIONS,
-                                new Details("action=number_of_mcp_drivers_exceeded"));
-                    };
+                        AltServer.MCPDriverConnectionLimitExceededHandler += delegate
+                        {
+                            this.tracker.AddTracker(TrackerCategory.NUMBER_OF_CONNECTIONS,
+                                    new Details("action=number_of_mcp_drivers_exceeded"));
+                        };
 
-                    AltServer.CLIDriverConnectionLimitExceededHandler += delegate
-                    {
-                        this.tracker.AddTracker(TrackerCategory.NUMBER_OF_CONNECTIONS,
-                                new Details("action=number_of_cli_drivers_exceeded"));
-                    };
+                        AltServer.CLIDriverConnectionLimitExceededHandler += delegate
+                        {
+                            this.tracker.AddTracker(TrackerCategory.NUMBER_OF_CONNECTIONS,
+                                    new Details("action=number_of_cli_drivers_exceeded"));
+                        };
+                    }
 
                     // start the server
                     Server.Start();
@@ -1166,7 +1171,7 @@ public class ConnectionController : MonoBehaviour
             catch (Exception ex)
             {
                 // The port-in-use message is shown only when Server is not null. If construction
-                // itself threw, the UI does not update from this catch.
+                // itself threw, the exception's message is shown.
                 Debug.LogException(ex);
                 
                 if (Server != null)
@@ -1180,6 +1185,10 @@ public class ConnectionController : MonoBehaviour
                     this.altServerStatusChanged = true;
 
                     connectedAppsController.Setmessage("No connection to server. Make sure you have the correct connection data set.");
+                }
+                else
+                {
+                    commonExceptionSettings("AltTester® Server couldn't be started. " + ex.Message);
                 }
             }
         };

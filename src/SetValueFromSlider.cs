@@ -37,9 +37,9 @@ public class SetValueFromSlider : MonoBehaviour
 	/// </summary>
     public void ValueChanged(string value)
 	{
-		// Throws on text that is not an integer; the result is limited to 0-255, not to
-		// MinValue/MaxValue.
-		int pointerValue = System.Convert.ToInt32(value);
+		// Text that is not a number keeps the last accepted value and a decimal is rounded; the
+		// result is limited to 0-255, not to MinValue/MaxValue.
+		int pointerValue = float.TryParse(value, out float typedValue) ? (int)Math.Round(typedValue) : (int)CorrectValue;
 		pointerValue = Mathf.Clamp(pointerValue, 0, 255);
 		SetText(pointerValue);
 	}

@@ -419,9 +419,9 @@ public class SettingsView : MonoBehaviour
         liveUpdateFrameRateInputField.text = SettingsData.LiveUpdateFrameRate.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
         liveUpdateFrameRateSlider.onValueChanged.AddListener(OnLiveUpdateFramerateValueChangedListener);
-        // Invoked by hand so the stored value goes through the same clamp and save path and the
-        // driver picks it up at startup.
-        liveUpdateFrameRateSlider.onValueChanged.Invoke(SettingsData.LiveUpdateFrameRate);
+        // Applied by hand so the stored value goes through the same clamp and save path and the
+        // driver picks it up at startup; isFree true leaves the Pro copy as stored.
+        OnLiveUpdateFramerateValueChanged(SettingsData.LiveUpdateFrameRate, true);
     }
 
     public void OnLiveUpdateFramerateValueChangedListener(float value) {
@@ -542,9 +542,9 @@ public class SettingsView : MonoBehaviour
         highlightWidthSlider.value = SettingsData.HighlightWidth;
         highlightWidthInputField.text = SettingsData.HighlightWidth.ToString(System.Globalization.CultureInfo.InvariantCulture);
         highlightWidthSlider.onValueChanged.AddListener(OnHighlightWidthValueChangedListener);
-        // Invoked so the text field and the Pro copy match the stored width at startup. The stored
-        // value is treated as a paid value here.
-        highlightWidthSlider.onValueChanged.Invoke(SettingsData.HighlightWidth);
+        // Applied so the text field matches the stored width at startup. isFree true leaves the Pro
+        // copy as stored, as the stored width may be a free default.
+        OnHighlightWidthValueChanged(SettingsData.HighlightWidth, true);
     }
 
     void initColorPicker()
@@ -556,7 +556,7 @@ public class SettingsView : MonoBehaviour
         HighlightColorPreviewImage.color = highlightColor;
         colorPicker.CurrentColor = highlightColor;
         colorPicker.OnColorChanged.AddListener(OnColorPickerColorChangedListener);
-        colorPicker.OnColorChanged.Invoke(highlightColor);
+        OnColorPickerColorChanged(highlightColor, true); // keeps the Pro copy as stored
     }
 
     void initZoomInWhenLiveUpdate()

@@ -63,17 +63,23 @@ public class TermsAndConditionsController : MonoBehaviour
 
     /// <summary>
     /// When the files path changes, the cached terms file is moved to the new folder. If no file
-    /// exists yet, it is downloaded again instead.
+    /// exists yet, it is downloaded into the new folder instead.
     /// </summary>
     private async void onTermsAndConditionsPathChanged()
     {
+        string newFilePath = Path.Combine(AltTesterDesktopController.Instance.SettingsData.TestsPath, Path.GetFileName(FilePath));
         if (!File.Exists(FilePath))
         {
+            FilePath = newFilePath;
             await CheckTAC(true, true);
             return;
         }
-        File.Move(FilePath, Path.Combine(AltTesterDesktopController.Instance.SettingsData.TestsPath, Path.GetFileName(FilePath)));
-        FilePath = Path.Combine(AltTesterDesktopController.Instance.SettingsData.TestsPath, Path.GetFileName(FilePath));
+        if (!newFilePath.Equals(FilePath))
+        {
+            File.Delete(newFilePath); // a terms file left in that folder earlier gives way to the current one
+        }
+        File.Move(FilePath, newFilePath);
+        FilePath = newFilePath;
     }
 
     /// <summary>
@@ -161,7 +167,7 @@ public class TermsAndConditionsController : MonoBehaviour
         {
             using (HttpClient client = new HttpClient())
             {
-                responseString = await (await client.GetAsync(LINK)).Content.ReadAsStringAsync();
+                responseString = await (await client.GetAsync(LINK)).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
             }
         }
 

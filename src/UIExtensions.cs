@@ -59,9 +59,9 @@ public static class UIExtensions
 
 		var availableSize = contentSize - viewSize;
 
-		// Divides by zero when the content is no larger than the view; the clamp in ScrollToCenter
-		// limits the effect.
-		return distance/availableSize;
+		// Content exactly as large as the view has nothing to scroll; otherwise the clamp in
+		// ScrollToCenter limits the effect of content smaller than the view.
+		return availableSize == 0 ? 0 : distance/availableSize;
 	}
 
 	public static void ScrollToCenter(this ScrollRect scrollRect, RectTransform target)

@@ -32,6 +32,6 @@ public class VariableName
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        return (Name, Path).GetHashCode();
     }
 }

@@ -57,9 +57,9 @@ public class BatchModeTests : IDisposable
         return scene;
     }
 
-    static void AssertQuits(string arguments, string message)
+    static void AssertQuits(string arguments, string message, string exe = "AltTesterDesktop.x86_64.exe")
     {
-        var (code, output) = StandIns.RunDesktop(arguments);
+        var (code, output) = StandIns.RunDesktop(arguments, 30000, exe);
         Assert.True(output.Contains(message) && code == 1, code + ": " + output.Substring(output.LastIndexOf("GPU VRAM")));
     }
 
@@ -128,6 +128,27 @@ public class BatchModeTests : IDisposable
         finally
         {
             StandIns.Stop(first);
+        }
+    }
+
+    /// <summary>
+    /// Mono names the process after the exe's file name: a name shorter than the player's, or the
+    /// player's name with "(R)", starts as the player does.
+    /// </summary>
+    [Theory]
+    [InlineData("Alt", "-batchmode -version", "AltTester(R) Desktop version: 2.3.0")]
+    [InlineData("AltTester(R) Desktop.x86_64", "-batchmode", "No license key found")]
+    public void OtherProcessNamesStart(string name, string arguments, string message)
+    {
+        string exe = Path.Combine(StandIns.Bin, name + ".exe");
+        File.Copy(Path.Combine(StandIns.Bin, "AltTesterDesktop.x86_64.exe"), exe, true);
+        try
+        {
+            AssertQuits(arguments, message, exe);
+        }
+        finally
+        {
+            File.Delete(exe);
         }
     }
 

@@ -148,8 +148,8 @@ public class ConnectionTests : ConnectionTestBase
             return seen.Last() == "Bye|";
         });
         var first = seen.Where(text => text.StartsWith("<b>")).ToList();
-        Assert.Contains(first, text => Regex.Replace(text, "<.*?>", "").StartsWith("See link1 "));
-        Assert.All(first, text => Assert.StartsWith(Regex.Replace(text, "<.*?>", ""), "See link1 or b"));
+        Assert.Contains(first, text => Regex.Replace(text, "<.*?>", "").StartsWith("See https://a.example/x "));
+        Assert.All(first, text => Assert.StartsWith(Regex.Replace(text, "<.*?>", ""), "See https://a.example/x or b"));
         Assert.All(first, text => Assert.True(Regex.IsMatch(text, "^<b>[^<]*</b>[^<]*<link=link1>[^<]*</link>[^<]*<link=link2>[^<]*</link>$")));
         Assert.Contains("By", seen);
 

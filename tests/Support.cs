@@ -104,9 +104,9 @@ public class StandIns : IDisposable
     /// <summary>
     /// Runs the start with the given command line; returns its exit code and what it printed.
     /// </summary>
-    public static (int code, string output) RunDesktop(string arguments, int timeoutMs = 60000)
+    public static (int code, string output) RunDesktop(string arguments, int timeoutMs = 60000, string exe = "AltTesterDesktop.x86_64.exe")
     {
-        using (var process = Process.Start(Info("AltTesterDesktop.x86_64.exe", arguments)))
+        using (var process = Process.Start(Info(exe, arguments)))
         {
             var output = process.StandardOutput.ReadToEndAsync();
             var error = process.StandardError.ReadToEndAsync();

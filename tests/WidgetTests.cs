@@ -149,6 +149,10 @@ public class WidgetTests
         Assert.Equal("10", sync.InputField.text);
         sync.ValueChanged("300");
         Assert.Equal("255", sync.InputField.text);
+        sync.ValueChanged("");
+        Assert.Equal("255", sync.InputField.text);
+        sync.ValueChanged("7.6");
+        Assert.Equal("8", sync.InputField.text);
 
         dropDown.DropDownPressed();
         Assert.Equal((true, dropDown.DownArrow), (dropDown.ObjectToReveal.activeSelf, dropDown.DropDownImage.sprite));
@@ -184,6 +188,7 @@ public class WidgetTests
     {
         Assert.Equal(new VariableName("button", 2, "//a"), new VariableName("button", 5, "//a"));
         Assert.NotEqual(new VariableName("button", 2, "//a"), new VariableName("button", 2, "//b"));
+        Assert.Contains(new VariableName("button", 5, "//a"), new HashSet<VariableName> { new VariableName("button", 2, "//a") });
         var value = new object();
         AltObject altObject(float z) => new AltObject { id = 1, name = "a", worldZ = z };
         AltComponent component(string assembly) => new AltComponent { componentName = "Text", assemblyName = assembly };
@@ -215,5 +220,10 @@ public class WidgetTests
             scroll.ScrollToCenter(target);
             Assert.Equal(expected, scroll.verticalNormalizedPosition, 4);
         }
+        scroll.content.sizeDelta = scroll.viewport.rect.size;
+        scroll.verticalNormalizedPosition = 1;
+        target.localPosition = Vector3.zero;
+        scroll.ScrollToCenter(target);
+        Assert.Equal(1, scroll.verticalNormalizedPosition);
     }
 }
