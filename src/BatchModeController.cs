@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Threading;
 using AltWebSocketSharp;
 using System.Text;
-using UnityEngine.Rendering;
 
 /// <summary>
 /// Startup controller: in GUI mode it only picks the first scene; in batch mode it validates flags,

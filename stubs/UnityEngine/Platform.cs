@@ -279,6 +279,3 @@ namespace UnityEngine.SceneManagement
         }
     }
 }
-
-namespace UnityEngine.Rendering { static class NamespaceMarker { } }
-namespace UnityEngine.Assertions.Must { static class NamespaceMarker { } }
