@@ -527,7 +527,7 @@ public class BatchModeController : MonoBehaviour
                 {
                     foreach (KeyValuePair<string, Int32> i in commands)
                     {
-                        this.tracker.AddTracker(TrackerCategory.COMMANDS, new Details($"command=" + i.Key, $"usage={i.Value}"));
+                        this.tracker.AddTracker(TrackerCategory.COMMANDS, new Details("command=" + i.Key, $"usage={i.Value}"));
                     }
                     this.tracker.SendTracker();
                 };
@@ -598,7 +598,7 @@ public class BatchModeController : MonoBehaviour
                 // On Linux the reported name may be a path; only the last segment is compared.
                 string[] parts = currentProcessName.Split('/');
                 string unityProcessName = parts[parts.Length - 1];
-                var targetLength = linuxAltTesterDesktopProcessName.Length - 0;
+                var targetLength = linuxAltTesterDesktopProcessName.Length;
                 // The name is cut to the length of the short name before comparing, so longer
                 // variants can still match the first one; a name starting with the parenthesized one matches too.
                 currentProcessName = unityProcessName.Substring(0, Math.Min(targetLength, unityProcessName.Length));

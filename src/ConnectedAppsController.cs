@@ -116,7 +116,7 @@ public class ConnectedAppsController : MonoBehaviour
             DestroyAppData();
             // Holders are disabled only when at least two entries in this message are flagged as
             // older versions; a single older version stays enabled.
-            var olderVersions = appInfos.ToList().Count(appTag => appTag.OlderVersion);
+            var olderVersions = appInfos.Count(appTag => appTag.OlderVersion);
 
             // The currently selected app, if still connected, gets its holder created first so it
             // stays at the top; it is then removed from the list so the loop below does not add it
@@ -273,11 +273,10 @@ public class ConnectedAppsController : MonoBehaviour
             Debug.Log("Closing previous Driver Connected");
             closing = true;
             // Close runs on its own thread so the caller does not wait on the socket handshake.
-            ThreadStart getReconnected = new ThreadStart(() =>
+            var thread = new Thread(() =>
             {
                 getConnectedAppDriver.Close();
             });
-            var thread = new Thread(getReconnected);
             thread.Start();
         }
         // Clearing holders is queued because this method is called from the worker thread.

@@ -68,9 +68,6 @@ public class ConnectionController : MonoBehaviour
     private const string SECURE_MODE_OFF_TOOLTIP_MESSAGE = "Secure mode is disabled - communication is not encrypted.";
     private string localTabMessage = "Keep this app open and the built-in server on while running your tests";
     private string remoteTabMessage = "Connect AltTester® Desktop to your app using an AltTester® Server running outside of the AltTester® Desktop.";
-    public ConnectionController()
-    {
-    }
     private const string PORT_VALIDATION_ERROR = "Port must be a number between 1 and 65535";
     public static Dictionary<string, string> LinkDictionary = new Dictionary<string, string>();
     private const string NEWSNUMBERPREF = "NEWSNUMBER";
@@ -254,15 +251,13 @@ public class ConnectionController : MonoBehaviour
         HttpResponseMessage response = await NetworkController.Post(NetworkController.GET_LATEST_NEWS_URL, content, 1, 50000);
         string responseContent = await response.Content.ReadAsStringAsync();
         bool containsNewNews = response.StatusCode == (System.Net.HttpStatusCode)210;
-        string message;
-        message = responseContent;
         if (!containsNewNews)
         {
-            Debug.LogError($"Failed to get the latest news. Error message: {message}");
+            Debug.LogError($"Failed to get the latest news. Error message: {responseContent}");
             return;
         }
 
-        this.HandleNewMessage(message);
+        this.HandleNewMessage(responseContent);
     }
 
     /// <summary>
@@ -292,7 +287,7 @@ public class ConnectionController : MonoBehaviour
         }
         // This compares with the banner's current on-screen text. A message queued but not yet
         // shown can still be added twice.
-        if (String.Equals(this.BannerNewsText.text.ToString(), newText))
+        if (String.Equals(this.BannerNewsText.text, newText))
         {
             Debug.Log("No new news available.");
             return;
@@ -317,11 +312,7 @@ public class ConnectionController : MonoBehaviour
         BannerNews.SetActive(true);
         AltTesterDesktopController.Instance.NewsLoaded = true;
         UiEvents.Instance.OnNewsStatusUpdated();
-        string fullText = updatedText;
-        TMP_Text tMP_Text = this.BannerNewsText;
-        List<GameObject> gameObjectsToActivate = new List<GameObject>();
-        gameObjectsToActivate.Add(this.BannerNewsCloseButton);
-        yield return typeText(fullText, tMP_Text, gameObjectsToActivate);
+        yield return typeText(updatedText, this.BannerNewsText, new List<GameObject> { this.BannerNewsCloseButton });
     }
 
     /// <summary>
@@ -618,8 +609,7 @@ public class ConnectionController : MonoBehaviour
     {
         try
         {
-            int portNumber;
-            portNumber = int.Parse(portInputField.text);
+            int portNumber = int.Parse(portInputField.text);
             if (portNumber < 1 || portNumber > 65535)
             {
                 throw new FormatException(PORT_VALIDATION_ERROR);

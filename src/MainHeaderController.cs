@@ -63,7 +63,7 @@ public class MainHeaderController : MonoBehaviour
         // If the connection page is already showing at startup, raise the event so the header
         // hides Inspect and Record and shows the title.
         var connectionPanel = GameObject.Find("CanvasConnectionPanel");
-        if (connectionPanel && connectionPanel.gameObject.activeInHierarchy)
+        if (connectionPanel && connectionPanel.activeInHierarchy)
             UiEvents.Instance.OnConnectionPageDisplayed(true);
     }
     /// <summary>

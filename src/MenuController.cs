@@ -118,7 +118,7 @@ public class MenuController : MonoBehaviour
                 rectTransform.pivot = new Vector2(1, 0);
                 break;
         }
-        rectTransform.position = new Vector3(mousePos.x, mousePos.y, mousePos.z);
+        rectTransform.position = mousePos;
         // Drawn last among its siblings so the menu renders above the rest of the panel.
         rectTransform.SetAsLastSibling();
     }

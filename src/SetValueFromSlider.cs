@@ -22,11 +22,11 @@ public class SetValueFromSlider : MonoBehaviour
         if (IsFloat)
         {
 			//Round to a 2 decimal for float
-			InputField.text = decimal.Round((decimal)value, 2, System.MidpointRounding.AwayFromZero).ToString() ?? "";
+			InputField.text = decimal.Round((decimal)value, 2, System.MidpointRounding.AwayFromZero).ToString();
         }
         else
         {
-			InputField.text = ((int)value).ToString() ?? "";
+			InputField.text = ((int)value).ToString();
 		}
 		// Remembered so an unparsable entry in ChangeSliderPosition can fall back to the last good
 		// value.

@@ -93,10 +93,8 @@ public class SettingsView : MonoBehaviour
         SettingsPanelCanvas = GetComponentInChildren<CanvasPanelController>();
         SettingsPanelCanvas.Hide();
 
-        // The same delegates are removed in OnDestroy. Event handlers with the same target and
-        // method are equal, so the new instances match.
-        UiEvents.Instance.SubscriptionStatusChanged += new UiEvents.SubscriptionStatusChangedEventHandler(SetValuesDependingOnLicense);
-        UiEvents.Instance.LiveUpdateFrameRateChanged += new UiEvents.LiveUpdateFrameRateChangedEventHandler(UpdateLiveUpdateFramerate);
+        UiEvents.Instance.SubscriptionStatusChanged += SetValuesDependingOnLicense;
+        UiEvents.Instance.LiveUpdateFrameRateChanged += UpdateLiveUpdateFramerate;
     }
 
     private void initTestsPath()
@@ -403,8 +401,8 @@ public class SettingsView : MonoBehaviour
 
     protected void OnDestroy()
     {
-        UiEvents.Instance.SubscriptionStatusChanged -= new UiEvents.SubscriptionStatusChangedEventHandler(SetValuesDependingOnLicense);
-        UiEvents.Instance.LiveUpdateFrameRateChanged -= new UiEvents.LiveUpdateFrameRateChangedEventHandler(UpdateLiveUpdateFramerate);
+        UiEvents.Instance.SubscriptionStatusChanged -= SetValuesDependingOnLicense;
+        UiEvents.Instance.LiveUpdateFrameRateChanged -= UpdateLiveUpdateFramerate;
     }
 
     void initLiveUpdateFrameRate() {
@@ -465,7 +463,7 @@ public class SettingsView : MonoBehaviour
     /// </summary>
     public void SetValuesDependingOnLicense(LicenseType licenseType) {
         bool isFree = licenseType == LicenseType.COMMUNITY;
-        OnThemeChanged(isFree ? ((int)UITheme.Dark) : ((int)SettingsData.UITheme), isFree);
+        OnThemeChanged(isFree ? (int)UITheme.Dark : (int)SettingsData.UITheme, isFree);
         // Index 2 selects 60 from MAX_FRAMERATE_OPTIONS. If the stored Pro rate is not in the
         // list, IndexOf returns -1, and indexing with it in OnMaxFrameRateChanged throws.
         OnMaxFrameRateChanged(isFree ? 2 : Array.IndexOf(MAX_FRAMERATE_OPTIONS, SettingsData.MaxFrameRatePro), isFree);
@@ -756,7 +754,7 @@ public class SettingsView : MonoBehaviour
         {
             return;
         }
-        tracker.AddTracker(TrackerCategory.INSPECTOR, new Details(new string[] { "action=image_quality_changed", $"details={IMAGE_QUALITY_OPTIONS[value]}%" }));
+        tracker.AddTracker(TrackerCategory.INSPECTOR, new Details("action=image_quality_changed", $"details={IMAGE_QUALITY_OPTIONS[value]}%"));
         if (AltTesterDesktopController.Instance.SelectedObject != null)
         {
             AltTesterDesktopController.Instance.OnGetScreenshot(AltTesterDesktopController.Instance.SelectedObject.id);

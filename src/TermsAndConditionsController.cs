@@ -163,12 +163,9 @@ public class TermsAndConditionsController : MonoBehaviour
     public static async Task<string> UpdateTAC()
     {
         string responseString;
-        using (var handler = new HttpClientHandler())
+        using (HttpClient client = new HttpClient())
         {
-            using (HttpClient client = new HttpClient())
-            {
-                responseString = await (await client.GetAsync(LINK)).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
-            }
+            responseString = await (await client.GetAsync(LINK)).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
         }
 
         // The dots in the pattern are not escaped, so they match any character. The stored value
