@@ -525,15 +525,15 @@ public class BatchModeController : MonoBehaviour
 
                 Server.CommandTrackingHandler += delegate (Dictionary<string, Int32> commands)
                 {
-                    foreach (KeyValuePair<string, Int32> i in commands)
+                    foreach (KeyValuePair<string, Int32> command in commands)
                     {
-                        this.tracker.AddTracker(TrackerCategory.COMMANDS, new Details("command=" + i.Key, $"usage={i.Value}"));
+                        this.tracker.AddTracker(TrackerCategory.COMMANDS, new Details("command=" + command.Key, $"usage={command.Value}"));
                     }
                     this.tracker.SendTracker();
                 };
-                Server.OnPlatformConnected += delegate (string appId, string platform, string g)
+                Server.OnPlatformConnected += delegate (string appId, string platform, string gameEngineName)
                 {
-                    this.tracker.AddTracker(TrackerCategory.CONNECTION, new Details("platform=" + platform, "gameEngine=" + g));
+                    this.tracker.AddTracker(TrackerCategory.CONNECTION, new Details("platform=" + platform, "gameEngine=" + gameEngineName));
                     this.tracker.SendTracker();
                 };
 

@@ -97,7 +97,7 @@ public class ConnectedAppsController : MonoBehaviour
                 }
                 else
                 {
-                    Setmessage(NO_CONNECTION);
+                    SetMessage(NO_CONNECTION);
                 }
             }
         };
@@ -171,7 +171,7 @@ public class ConnectedAppsController : MonoBehaviour
         AppItems.Clear();
     }
 
-    public void Setmessage(string message)
+    public void SetMessage(string message)
     {
         altResponseQueue.ScheduleResponse(() =>
         {
@@ -207,18 +207,18 @@ public class ConnectedAppsController : MonoBehaviour
             }
             try
             {
-                bool localUserSecure = false;
+                bool secureMode = false;
                 if (ConnectionController.IsLocalActive)
                 {
-                    localUserSecure = ConnectionController.IsLocalServerSecure;
+                    secureMode = ConnectionController.IsLocalServerSecure;
                 }
                 else
                 {
-                    localUserSecure = ConnectionController.IsDesktopDriverSecure;
+                    secureMode = ConnectionController.IsDesktopDriverSecure;
                 }
                 // A timeout of 5 is passed to Connect; the security flag follows whichever
                 // connection mode is active.
-                getConnectedAppDriver.Connect(host, port, 5, "__default__", "unknown", "unknown", "unknown", "unknown", "unknown", localUserSecure);
+                getConnectedAppDriver.Connect(host, port, 5, "__default__", "unknown", "unknown", "unknown", "unknown", "unknown", secureMode);
 
                 // Host and port are stored only after Connect succeeds, so a reconnect on close
                 // uses the last address that worked.
@@ -291,9 +291,9 @@ public class ConnectedAppsController : MonoBehaviour
         // The first holder created hides the loading or status message.
         Loading.gameObject.SetActive(false);
         GameObject obj = Instantiate(AppItemPrefab, AppListContent);
-        var activeAppDeviceController = obj.GetComponent<AppHolderController>();
-        activeAppDeviceController.Init(appTags, OnConnectButtonClicked, !disable, SubscriptionController.GetCapabilities().LicenseType);
-        AppItems.Add(activeAppDeviceController);
+        var appHolder = obj.GetComponent<AppHolderController>();
+        appHolder.Init(appTags, OnConnectButtonClicked, !disable, SubscriptionController.GetCapabilities().LicenseType);
+        AppItems.Add(appHolder);
     }
 
     public void SetAllAppInteractability(bool interactable)

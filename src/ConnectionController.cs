@@ -337,13 +337,13 @@ public class ConnectionController : MonoBehaviour
     /// so TMP never sees half a tag. For 40 visible characters over 4 s, after 1 s
     /// floor(40*0.25)=10 are shown.
     /// </summary>
-    IEnumerator typeText(string fullText, TMP_Text tMP_Text, List<GameObject> gameObjectsToActivate, float totalTime = 4f)
+    IEnumerator typeText(string fullText, TMP_Text textComponent, List<GameObject> gameObjectsToActivate, float totalTime = 4f)
     {
         // Hide the close button
         setActiveStateForGameObjects(gameObjectsToActivate, false);
 
         // clear existing text
-        tMP_Text.text = "";
+        textComponent.text = "";
 
         // remove tags so we count only visible chars
         string visibleTextOnly = Regex.Replace(fullText, "<.*?>", string.Empty);
@@ -352,7 +352,7 @@ public class ConnectionController : MonoBehaviour
         int totalVisibleChars = visibleTextOnly.Length;
         if (totalVisibleChars <= 0)
         {
-            tMP_Text.text = fullText;
+            textComponent.text = fullText;
             setActiveStateForGameObjects(gameObjectsToActivate, true);
             yield break;
         }
@@ -407,7 +407,7 @@ public class ConnectionController : MonoBehaviour
                 }
             }
 
-            tMP_Text.text = displayed;
+            textComponent.text = displayed;
             visibleCharsTyped = visibleCounter;
             if (visibleCounter >= newCharTarget)
             {
@@ -416,7 +416,7 @@ public class ConnectionController : MonoBehaviour
         }
         // Set the exact source text at the end, so the final state never depends on how the loop
         // rebuilt it.
-        tMP_Text.text = fullText;
+        textComponent.text = fullText;
         setActiveStateForGameObjects(gameObjectsToActivate, true);
     }
     private static void setActiveStateForGameObjects(List<GameObject> gameObjectsToActivate, bool activate)
@@ -1095,8 +1095,8 @@ public class ConnectionController : MonoBehaviour
                         {
                             Debug.LogWarning("Server tracking flag invoked for the first time.");
                             serverTrackingFlagInvoked = true;
-                            string timesValue = secureMode ? "secure" : "not_secure";
-                            tracker.AddTracker(TrackerCategory.CONNECTION, new Details("status=" + timesValue));
+                            string secureModeStatus = secureMode ? "secure" : "not_secure";
+                            tracker.AddTracker(TrackerCategory.CONNECTION, new Details("status=" + secureModeStatus));
                         }
                     };
 
@@ -1174,7 +1174,7 @@ public class ConnectionController : MonoBehaviour
                     altServerConnectionError = "AltTester® Server couldn't be started. Please check if another process is listening on port " + portInputField.text;
                     this.altServerStatusChanged = true;
 
-                    connectedAppsController.Setmessage("No connection to server. Make sure you have the correct connection data set.");
+                    connectedAppsController.SetMessage("No connection to server. Make sure you have the correct connection data set.");
                 }
                 else
                 {

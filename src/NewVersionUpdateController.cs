@@ -13,7 +13,7 @@ using UnityEngine;
 /// </summary>
 public class NewVersionUpdateController : MonoBehaviour
 {
-    private string downloadURl;
+    private string downloadUrl;
 
     private string releasedVersion;
 
@@ -38,7 +38,7 @@ public class NewVersionUpdateController : MonoBehaviour
 
     public void UpdateButtonPressed()
     {
-        Application.OpenURL(this.downloadURl);
+        Application.OpenURL(this.downloadUrl);
     }
 
     private async System.Threading.Tasks.Task getRequest()
@@ -69,7 +69,7 @@ public class NewVersionUpdateController : MonoBehaviour
             var match = regex.Match(text);
             if (match.Success)
             {
-                this.downloadURl = match.Value;
+                this.downloadUrl = match.Value;
                 // The version is taken from the third underscore-separated part of the URL, after
                 // its first character. For example, "…_x_v2.1.0.exe" gives "2.1.0.exe"; the
                 // extension is dropped below.

@@ -117,7 +117,7 @@ public class ScrollController : MonoBehaviour
 		}
 	}
 
-    //enqueue already instantatiate elements
+    //enqueue already instantiated elements
     //clear list so new elements can be set up
     private void deleteElements()
     {
@@ -133,7 +133,7 @@ public class ScrollController : MonoBehaviour
     }
 
     //if the elements are not visible then enqueue
-    //within the set boundaries (start-end) instatiate elements
+    //within the set boundaries (start-end) instantiate elements
     private void setElements(int indexStart, int indexEnd, bool useSameObjects = false)
     {
         int i = 0;
@@ -141,22 +141,22 @@ public class ScrollController : MonoBehaviour
         {
             if (i >= indexStart && i <= indexEnd)
             {
-                GameObject instatiatedObject = null;
+                GameObject instantiatedObject = null;
                 if (useSameObjects) {
                     // Relies on visibleElements being in the same order and count as the range,
                     // which showContent checks before passing true.
-                    instatiatedObject = visibleElements[i - indexStart];
+                    instantiatedObject = visibleElements[i - indexStart];
                 }
                 else {
-                    instatiatedObject = elementsQueue.Count > 0 ? elementsQueue.Dequeue() : Instantiate(scrollableElements.GetElementPrefab(element), Content.transform);
-                    instatiatedObject.SetActive(true);
-                    instatiatedObject.transform.SetAsLastSibling();
-                    visibleElements.Add(instatiatedObject);
+                    instantiatedObject = elementsQueue.Count > 0 ? elementsQueue.Dequeue() : Instantiate(scrollableElements.GetElementPrefab(element), Content.transform);
+                    instantiatedObject.SetActive(true);
+                    instantiatedObject.transform.SetAsLastSibling();
+                    visibleElements.Add(instantiatedObject);
                 }
                 // Places each row by its index in the full list, not by its slot, so the content
                 // height matches the scroll position.
-                instatiatedObject.transform.localPosition = new Vector3(0, -i * scrollableElements.GetElementHeight());
-                scrollableElements.Setup(element, instatiatedObject);
+                instantiatedObject.transform.localPosition = new Vector3(0, -i * scrollableElements.GetElementHeight());
+                scrollableElements.Setup(element, instantiatedObject);
             }
 
             // Stops walking the enumeration once past the range.

@@ -50,28 +50,28 @@ public class SetValueFromSlider : MonoBehaviour
 	public void ChangeSliderPosition(string value)
 	{
 
-		float pointterValue;
+		float pointerValue;
 		try
 		{
-			pointterValue = float.Parse(value);
+			pointerValue = float.Parse(value);
 		}
 		catch (Exception)
 		{
 			// Any parse failure, including empty text, restores the last accepted value instead of
 			// clearing the field.
-			pointterValue = CorrectValue;
+			pointerValue = CorrectValue;
 		}
-		if (pointterValue < MinValue)
+		if (pointerValue < MinValue)
 		{
-			pointterValue = MinValue;
+			pointerValue = MinValue;
 		}
-		if (pointterValue > MaxValue)
+		if (pointerValue > MaxValue)
 		{
-			pointterValue = MaxValue;
+			pointerValue = MaxValue;
 		}
-		SetText(pointterValue);
+		SetText(pointerValue);
 		// The text is set first, so the slider ends up at the clamped value even if the typed
 		// value was out of range.
-		Slider.value = pointterValue;
+		Slider.value = pointerValue;
     }
 }

@@ -24,7 +24,7 @@ public class SettingsView : MonoBehaviour
     private Toggle backgroundLiveUpdateToggle;
     private Toggle showDisabledObjectsToggle;
     private Toggle collapseHierarchyAtRefreshToggle;
-    private TMP_Dropdown uIThemeDropdown;
+    private TMP_Dropdown uiThemeDropdown;
 
     private readonly int[] IMAGE_QUALITY_OPTIONS = { 100, 75, 50, 25 };
 
@@ -43,7 +43,7 @@ public class SettingsView : MonoBehaviour
     private ImageThemeColorController pathInputFieldThemeController;
     private ImageThemeColorController certificatePathInputFieldThemeController;
     private ImageThemeColorController certificatePasswordTextFieldThemeController;
-    private ImageThemeColorController certificateErrorMeesageThemeController;
+    private ImageThemeColorController certificateErrorMessageThemeController;
     private Button altTesterBrowseButton;
     private TMP_InputField pathTextField;
     private TMP_InputField certificatePathTextField;
@@ -175,7 +175,7 @@ public class SettingsView : MonoBehaviour
         certificatePasswordTextField = GameObject.Find("SecureWebSocket/Password").GetComponent<TMP_InputField>();
         certificateTextError = GameObject.Find("SecureWebSocket/ErrorMessage/TextError");
         certificateErrorMessage = GameObject.Find("SecureWebSocket/ErrorMessage");
-        certificateErrorMeesageThemeController = certificateErrorMessage.GetComponent<ImageThemeColorController>();
+        certificateErrorMessageThemeController = certificateErrorMessage.GetComponent<ImageThemeColorController>();
         certificateErrorMessage.SetActive(false);
 
         certificatePathInputFieldImage = certificatePathTextField.GetComponent<Image>();
@@ -365,7 +365,7 @@ public class SettingsView : MonoBehaviour
         certificatePathInputFieldImage.color = new Color32(128, 89, 89, 255);
         certificatePasswordTextFieldThemeController.CustomImageColor = true;
         certificatePasswordInputFieldImage.color = new Color32(128, 89, 89, 255);
-        certificateErrorMeesageThemeController.CustomImageColor = true;
+        certificateErrorMessageThemeController.CustomImageColor = true;
         
         certificateTextError.GetComponent<TMP_Text>().text = errorMsg;
         certificateErrorMessage.SetActive(true);
@@ -383,12 +383,12 @@ public class SettingsView : MonoBehaviour
 
     IEnumerator showCanvasConfigureAIExtensionPanel()
     {
-        GameObject CanvasConfigureAIExtensionPanel = GameObject.Find("CanvasConfigureAIExtensionPanel");
-        if (CanvasConfigureAIExtensionPanel != null)
+        GameObject canvasConfigureAIExtensionPanel = GameObject.Find("CanvasConfigureAIExtensionPanel");
+        if (canvasConfigureAIExtensionPanel != null)
         {
 
             Debug.Log("Showing CanvasConfigureAIExtensionPanel");
-            var comp = CanvasConfigureAIExtensionPanel.GetComponent<ConfigureAIExtensionController>();
+            var comp = canvasConfigureAIExtensionPanel.GetComponent<ConfigureAIExtensionController>();
             comp?.Show();
         }
         else
@@ -484,8 +484,8 @@ public class SettingsView : MonoBehaviour
 
     void initBackButton()
     {
-        Button BackButton = GameObject.Find("SettingsPanel/Header/BackButton").GetComponent<Button>();
-        BackButton.onClick.AddListener(OnBackButtonPressed);
+        Button backButton = GameObject.Find("SettingsPanel/Header/BackButton").GetComponent<Button>();
+        backButton.onClick.AddListener(OnBackButtonPressed);
     }
 
     void initImageQuality()
@@ -496,9 +496,9 @@ public class SettingsView : MonoBehaviour
     }
 
     void initUITheme() {
-        uIThemeDropdown = GameObject.Find("ThemeSettings/Dropdown").GetComponent<TMP_Dropdown>();
-        uIThemeDropdown.value = Array.IndexOf(THEME_OPTIONS, SettingsData.UITheme);
-        uIThemeDropdown.onValueChanged.AddListener(OnThemeChangedListener);
+        uiThemeDropdown = GameObject.Find("ThemeSettings/Dropdown").GetComponent<TMP_Dropdown>();
+        uiThemeDropdown.value = Array.IndexOf(THEME_OPTIONS, SettingsData.UITheme);
+        uiThemeDropdown.onValueChanged.AddListener(OnThemeChangedListener);
     }
 
     void initCollapseHierarchyAtRefresh()
@@ -740,7 +740,7 @@ public class SettingsView : MonoBehaviour
         UiEvents.Instance.OnThemeChanged();
         
         if(!isFree) {
-            uIThemeDropdown.SetValueWithoutNotify(value);
+            uiThemeDropdown.SetValueWithoutNotify(value);
             SettingsData.UITheme = THEME_OPTIONS[value];
         }
     }

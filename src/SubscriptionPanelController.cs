@@ -306,8 +306,8 @@ public class SubscriptionPanelController : MonoBehaviour
         this.deactivateLoading(true);
         this.clearSubscriptionInfoErrorMessage();
 
-        var (deactivateLincenseResult, deactivateLicenseError) = await this.subscriptionController.DeactivateLicense();
-        if (deactivateLincenseResult)
+        var (deactivateLicenseResult, deactivateLicenseError) = await this.subscriptionController.DeactivateLicense();
+        if (deactivateLicenseResult)
         {
             this.setNoActiveLicense();
             ConnectionController.Server.Stop();

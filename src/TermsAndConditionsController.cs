@@ -214,8 +214,8 @@ public class TermsAndConditionsController : MonoBehaviour
     private static string formatTermsAndConditions(string responseString)
     {
         var startIndex = responseString.IndexOf("<main");
-        var textSectionLenth = (responseString.IndexOf("</main>") - startIndex) + 7;
-        string pageTextSections = responseString.Substring(startIndex, textSectionLenth);
+        var textSectionLength = (responseString.IndexOf("</main>") - startIndex) + 7;
+        string pageTextSections = responseString.Substring(startIndex, textSectionLength);
 
         var cleanedUpString = pageTextSections.Replace("&nbsp;", "").Replace("&amp;", "&").Replace("&#8211;", "-").Replace("&#8217;", "'");
 

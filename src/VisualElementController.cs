@@ -56,11 +56,11 @@ public class VisualElementController : BaseTreeElementController
         panelRectTransform.sizeDelta = new Vector2(elementWidth + valueWidth + offsetBetweenKeyAndValue, elementHeight);
  
         nameRectTransform.sizeDelta = new Vector2(elementWidth, elementHeight);
-        RectTransform valueRExtTransform = Value.transform as RectTransform;
+        RectTransform valueRectTransform = Value.transform as RectTransform;
         // The value field starts right after the name and the gap, so with a name width of 120 it
         // sits at x = 125.
-        valueRExtTransform.offsetMin = new Vector2(elementWidth + offsetBetweenKeyAndValue, valueRExtTransform.offsetMin.y);
-        valueRExtTransform.sizeDelta = new Vector2(valueWidth, elementHeight);
+        valueRectTransform.offsetMin = new Vector2(elementWidth + offsetBetweenKeyAndValue, valueRectTransform.offsetMin.y);
+        valueRectTransform.sizeDelta = new Vector2(valueWidth, elementHeight);
 
     }
     /// <summary>
